@@ -163,9 +163,11 @@ namespace LanviRio
             note.Bounds = Ui.R(30, 136, 580, 44);
             body.Controls.Add(note);
 
-            // Hiding the control box removes the close button while files are unpacking. Finish
-            // restores it.
+            // Hiding the control box removes the close button while files are unpacking, and Enter
+            // and Escape must not reach the welcome page's buttons. Finish restores the box.
             ControlBox = false;
+            AcceptButton = null;
+            CancelButton = null;
 
             Installer job = new Installer(payload);
             job.Desktop = desk;

@@ -115,6 +115,8 @@ namespace LanviRio
             {
                 form.Show();
                 ((Button)Find(form, "Install")).PerformClick();
+                Assert.Null(form.AcceptButton);
+                Assert.Null(form.CancelButton);
                 WaitFor(delegate() { return form.Failed; });
                 Assert.NotNull(Find(form, "Setup could not finish"));
                 Assert.NotNull(Find(form, "Close"));
