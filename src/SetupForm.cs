@@ -187,13 +187,11 @@ namespace LanviRio
                     error = ex.Message;
                 }
                 // ExePath is read even after a failure, but only the success path launches it.
-                string found = job.ExePath;
-                string err = error;
                 try
                 {
                     // BeginInvoke throws if the form handle is gone. The swallowed exception
                     // simply drops the result.
-                    BeginInvoke(new MethodInvoker(delegate() { Finish(err, found, open); }));
+                    BeginInvoke(new MethodInvoker(delegate() { Finish(error, job.ExePath, open); }));
                 }
                 catch { }
             });
